@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Collections.ObjectModel;
 using System.Threading;
 using Microsoft.Phone.Controls;
