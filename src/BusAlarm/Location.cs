@@ -114,16 +114,16 @@ namespace BusAlarm
         {
             switch (e.Status)
             {
-                case GeoPositionStatus.Ready:
+                case GeoPositionStatus.Disabled:
                     APCtrl.UpdateStatus("Location service is disabled on this device");
                     break;
-                case GeoPositionStatus.NoData:
+                case GeoPositionStatus.Initializing:
                     APCtrl.UpdateStatus("Initializing...");
                     break;
-                case GeoPositionStatus.Disabled:
+                case GeoPositionStatus.NoData:
                     APCtrl.UpdateStatus("Location data unavailable");
                     break;
-                case GeoPositionStatus.Initializing:
+                case GeoPositionStatus.Ready:
                     APCtrl.UpdateStatus("Receiving location data");
                     fStatusReady = true;
                     break;
