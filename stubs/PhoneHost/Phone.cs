@@ -80,7 +80,9 @@ namespace PhoneHost
                             AB.Tap();
                         break;
                     case "back":
-                        if (Frame.CanGoBack)
+                        if (Deployment.Current.Chooser != null)
+                            Deployment.Current.Chooser.Choose(null);
+                        else if (Frame.CanGoBack)
                             Frame.GoBack();
                         else
                         {
