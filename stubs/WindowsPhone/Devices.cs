@@ -50,9 +50,8 @@ namespace System.Device.Location
 
     public class GeoPosition<T>
     {
-        public GeoPosition(DateTimeOffset timestamp, T location) { Timestamp = timestamp; Location = location; }
+        public GeoPosition(T location) { Location = location; }
 
-        public DateTimeOffset Timestamp { get; }
         public T Location { get; }
     }
 
@@ -75,11 +74,10 @@ namespace System.Device.Location
         public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { }
 
         public double MovementThreshold { get; set; }
-        public GeoPositionStatus Status { get; private set; } = GeoPositionStatus.Disabled;
 
         public GeoPosition<GeoCoordinate> Position
         {
-            get { return new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, Phone.Fix); }
+            get { return new GeoPosition<GeoCoordinate>(Phone.Fix); }
         }
 
         public event EventHandler<GeoPositionStatusChangedEventArgs> StatusChanged;
@@ -130,6 +128,7 @@ namespace System.Device.Location
 
         // Member variables
         private readonly Deployment Phone = Deployment.Current;
+        private GeoPositionStatus Status = GeoPositionStatus.Disabled;
         private GeoCoordinate Reported;
     }
 }

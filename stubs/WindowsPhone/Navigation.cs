@@ -19,9 +19,6 @@ namespace Microsoft.Phone.Controls
 
         protected internal virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected internal virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-
-        // Member variables
-        internal Uri Source;
     }
 
     public class PhoneApplicationFrame : ContentControl
@@ -41,12 +38,11 @@ namespace Microsoft.Phone.Controls
             XElement Xaml = XamlLoader.Read(App, Parts[0].TrimStart('/'));
             if (Xaml == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(source, new InvalidOperationException("No XAML at " + Parts[0])));
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(new InvalidOperationException("No page at " + Parts[0])));
                 return;
             }
 
             PhoneApplicationPage Page = (PhoneApplicationPage)Activator.CreateInstance(XamlLoader.ClassOf(App, Xaml));
-            Page.Source = source;
             Page.NavigationService = new NavigationService(this);
             Page.NavigationContext = new NavigationContext((Parts.Length > 1 ? Parts[1] : "").Split('&', StringSplitOptions.RemoveEmptyEntries)
                 .Select(P => P.Split('=', 2)).ToDictionary(P => Uri.UnescapeDataString(P[0]), P => Uri.UnescapeDataString(P.Length > 1 ? P[1] : "")));
@@ -62,7 +58,7 @@ namespace Microsoft.Phone.Controls
 
         private void Show(PhoneApplicationPage page)
         {
-            NavigationEventArgs E = new NavigationEventArgs(page.Source, page);
+            NavigationEventArgs E = new NavigationEventArgs(page);
             (Content as PhoneApplicationPage)?.OnNavigatedFrom(E);
             Content = page;
             page.OnNavigatedTo(E);
@@ -104,19 +100,16 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, object content) { Uri = uri; Content = content; }
+        public NavigationEventArgs(object content) { Content = content; }
 
-        public Uri Uri { get; }
         public object Content { get; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception) { Uri = uri; Exception = exception; }
+        public NavigationFailedEventArgs(Exception exception) { Exception = exception; }
 
-        public Uri Uri { get; }
         public Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);

@@ -14,9 +14,8 @@ namespace Microsoft.Phone.Shell
 
     public class ApplicationBarIconButton
     {
-        public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
+        public ApplicationBarIconButton(Uri iconUri) { }
 
-        public Uri IconUri { get; set; }
         public string Text { get; set; }
         public bool IsEnabled { get; set; } = true;
 

@@ -46,7 +46,6 @@ namespace System.Windows
         public ApplicationUnhandledExceptionEventArgs(Exception e) { ExceptionObject = e; }
 
         public Exception ExceptionObject { get; }
-        public bool Handled { get; set; }
     }
 
     // The running app and the phone around it: the dispatcher and its clock, the GPS receiver,

@@ -18,6 +18,15 @@ namespace BusAlarm.Tests
             return p.Input("appbar Save");
         }
 
+        // Starts the app and saves Home (47.6, -122.3, 0) and Work (47.7, -122.2, 0)
+        public static Phone StartWithTwo()
+        {
+            Phone P = StartTests.Start();
+            Add(P, "Home", "47.6", "-122.3", "0");
+            Add(P, "Work", "47.7", "-122.2", "0");
+            return P;
+        }
+
         private static string Stored(string file)
         {
             using (IsolatedStorageFile ISF = IsolatedStorageFile.GetUserStoreForApplication())
@@ -32,11 +41,9 @@ namespace BusAlarm.Tests
         [Fact]
         public void AddWritesTheDestinationAndMainPageListsThemInOrder()
         {
-            Phone P = StartTests.Start();
-            Add(P, "Home", "47.6", "-122.3", "0");
-            string Screen = Add(P, "Work", "47.7", "-122.2", "5");
-            Assert.Contains("destination\nlistPicker_DestList:\n  > Home\n    Work\n", Screen);
-            Assert.Equal("Home=47.6=-122.3=0\nWork=47.7=-122.2=5\n", Stored("Destinations.txt"));
+            Phone P = StartWithTwo();
+            Assert.Contains("destination\nlistPicker_DestList:\n  > Home\n    Work\n", P.Screen());
+            Assert.Equal("Home=47.6=-122.3=0\nWork=47.7=-122.2=0\n", Stored("Destinations.txt"));
         }
 
         [Fact]
@@ -84,21 +91,19 @@ namespace BusAlarm.Tests
             Assert.Contains("No destinations defined.", P.Input("appbar Favorites"));
             P.Input("back");
             Add(P, "Home", "47.6", "-122.3", "0");
-            Add(P, "Work", "47.7", "-122.2", "5");
+            Add(P, "Work", "47.7", "-122.2", "0");
             Assert.Contains("listBox_Destinations:\n    Home\n    Work\n", P.Input("appbar Favorites"));
             Assert.Contains("    Home\n    Work\n", P.Input("appbar Delete"));
             Assert.Contains("favorites", P.Input("appbar Edit"));
             P.Input("pick listBox_Destinations 0");
             Assert.Contains("listBox_Destinations:\n    Work\napp bar", P.Input("appbar Delete"));
-            Assert.Equal("Work=47.7=-122.2=5\n", Stored("Destinations.txt"));
+            Assert.Equal("Work=47.7=-122.2=0\n", Stored("Destinations.txt"));
         }
 
         [Fact]
         public void EditOpensThePickedDestinationAndSaveReplacesIt()
         {
-            Phone P = StartTests.Start();
-            Add(P, "Home", "47.6", "-122.3", "0");
-            Add(P, "Work", "47.7", "-122.2", "5");
+            Phone P = StartWithTwo();
             P.Input("appbar Favorites");
             P.Input("pick listBox_Destinations 0");
             string Screen = P.Input("appbar Edit");
@@ -107,7 +112,7 @@ namespace BusAlarm.Tests
             Assert.Contains("textBox_Lat: 47.6\nLongitude\ntextBox_Long: -122.3\nAltitude\ntextBox_Alt: 0\n", Screen);
             P.Input("type textBox_Name Gym");
             Assert.Contains("listBox_Destinations:\n    Work\n    Gym\n", P.Input("appbar Save"));
-            Assert.Equal("Work=47.7=-122.2=5\nGym=47.6=-122.3=0\n", Stored("Destinations.txt"));
+            Assert.Equal("Work=47.7=-122.2=0\nGym=47.6=-122.3=0\n", Stored("Destinations.txt"));
         }
 
         [Fact]

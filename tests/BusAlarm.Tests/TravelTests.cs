@@ -5,12 +5,10 @@ namespace BusAlarm.Tests
 {
     public class TravelTests
     {
-        // Two saved destinations, the second (Work at 47.7, -122.2, 0) picked, then Go
+        // Two saved destinations, the second (Work) picked, then Go
         private static Phone Go(out string screen)
         {
-            Phone P = StartTests.Start();
-            DestinationTests.Add(P, "Home", "47.6", "-122.3", "0");
-            DestinationTests.Add(P, "Work", "47.7", "-122.2", "0");
+            Phone P = DestinationTests.StartWithTwo();
             P.Input("pick listPicker_DestList 1");
             screen = P.Input("tap button_Go");
             return P;
