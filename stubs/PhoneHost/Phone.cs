@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -91,8 +92,13 @@ namespace PhoneHost
                         }
                         break;
                     case "gps":
-                        double[] Fix = Rest == "off" ? null : Rest.Split(' ').Select(S => double.Parse(S, CultureInfo.InvariantCulture)).ToArray();
-                        Deployment.Current.SetGps(Fix == null ? null : new GeoCoordinate(Fix[0], Fix[1], Fix[2]));
+                        double[] Fix = Rest.Split(' ').Select(Number).ToArray();
+                        if (Rest == "off")
+                            Deployment.Current.SetGps(null);
+                        else if (Fix.Length != 3 || Fix.Any(double.IsNaN) || Math.Abs(Fix[0]) > 90 || Math.Abs(Fix[1]) > 180)
+                            Said = "gps takes LAT LON ALT, or off";
+                        else
+                            Deployment.Current.SetGps(new GeoCoordinate(Fix[0], Fix[1], Fix[2]));
                         break;
                     case "email":
                         if (Deployment.Current.Chooser == null)
@@ -101,7 +107,10 @@ namespace PhoneHost
                             Deployment.Current.Chooser.Choose(Rest == "cancel" ? null : Rest);
                         break;
                     case "wait":
-                        Deployment.Current.Dispatcher.Wait(TimeSpan.FromSeconds(double.Parse(Rest, CultureInfo.InvariantCulture)));
+                        if (!(Number(Rest) >= 0))
+                            Said = "wait takes SECONDS";
+                        else
+                            Deployment.Current.Dispatcher.Wait(TimeSpan.FromSeconds(Number(Rest)));
                         break;
                     default:
                         Said = "Unknown input: " + line;
@@ -152,6 +161,12 @@ namespace PhoneHost
                 Show(CC.Content, s);
         }
 
+        private static double Number(string s)
+        {
+            double D;
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out D) ? D : double.NaN;
+        }
+
         // An exception from the app goes to the app's handler, then ends the run as on the phone
         private void Guard(Action action)
         {
@@ -164,7 +179,7 @@ namespace PhoneHost
             {
                 Exception Cause = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 App.RaiseUnhandledException(Cause);
-                throw Cause;
+                ExceptionDispatchInfo.Throw(Cause);
             }
         }
 
