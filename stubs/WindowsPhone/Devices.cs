@@ -3,7 +3,6 @@
 // fix and reads whether a sound plays and the phone vibrates.
 using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Windows;
 
