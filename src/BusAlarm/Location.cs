@@ -144,6 +144,8 @@ namespace BusAlarm
 
             double DistanceInMeters = e.Position.Location.GetDistanceTo(Destination);
             double AltDiff = Math.Abs(e.Position.Location.Altitude - Destination.Altitude);
+            if (Double.IsNaN(AltDiff)) //No altitude from the device or the destination, use the distance over ground
+                AltDiff = 0;
             double TotalDistance = Math.Sqrt(AltDiff*AltDiff + DistanceInMeters*DistanceInMeters);
             if (TotalDistance <= APCtrl.AlertThreshold()) //Within the alert radius, stop running.
             {

@@ -95,10 +95,10 @@ namespace PhoneHost
                         double[] Fix = Rest.Split(' ').Select(Number).ToArray();
                         if (Rest == "off")
                             Deployment.Current.SetGps(null);
-                        else if (Fix.Length != 3 || Fix.Any(double.IsNaN) || Math.Abs(Fix[0]) > 90 || Math.Abs(Fix[1]) > 180)
-                            Said = "gps takes LAT LON ALT, or off";
-                        else
-                            Deployment.Current.SetGps(new GeoCoordinate(Fix[0], Fix[1], Fix[2]));
+                        else if (Fix.Length < 2 || Fix.Length > 3 || Fix.Any(double.IsNaN) || Math.Abs(Fix[0]) > 90 || Math.Abs(Fix[1]) > 180)
+                            Said = "gps takes LAT LON [ALT], or off";
+                        else // A fix without ALT is one without altitude, as a receiver may give
+                            Deployment.Current.SetGps(new GeoCoordinate(Fix[0], Fix[1], Fix.Length > 2 ? Fix[2] : double.NaN));
                         break;
                     case "email":
                         if (Deployment.Current.Chooser == null)

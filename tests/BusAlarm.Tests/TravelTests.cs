@@ -39,6 +39,9 @@ namespace BusAlarm.Tests
             Assert.Contains("Receiving location data\nDistance (miles): 1.25\n", Screen);
             AssertAlerting(Screen, false);
 
+            // A fix without altitude counts the distance over ground
+            Assert.Contains("Distance (miles): 1.39\n", P.Input("gps 47.72 -122.2"));
+
             Screen = P.Input("gps 47.705 -122.2 0");
             AssertAlerting(Screen, true);
             Assert.Contains("vibrating", Screen);
