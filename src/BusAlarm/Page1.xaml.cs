@@ -120,7 +120,11 @@ namespace BusAlarm
                 if (Helper.WriteToFile(Dest))
                     NavigationService.GoBack();
                 else
+                {
+                    if (fEditMode) //Write back the entry being edited (no index is removed) so a failed save loses nothing
+                        Helper.RemoveDestination(EditMode_RIDL.Destinations, -1);
                     Feedback("Unable to save, please try again.");
+                }
             }
 
             if (ValidationResult != null)
