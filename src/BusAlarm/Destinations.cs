@@ -54,8 +54,7 @@ namespace BusAlarm
             // Split a text string with format "NAME=LATITUDE=LONGITUDE=ALTITUDE"
             // Into a "Destination" object
             string[] Str = Entry.Split('=');
-            Destination D = new Destination(Str[0], Str[1], Str[2], Str[3]);
-            return D;
+            return new Destination(Str[0], Str[1], Str[2], Str[3]);
         }
 
         public RIDL_Return ReadInDestinationList()
@@ -105,8 +104,7 @@ namespace BusAlarm
 
                         using(StreamWriter SW = new StreamWriter(ISF.OpenFile(DestFileName, FileMode.Append, FileAccess.Write)) )
                         {
-                            string str = D.ToString();
-                            SW.WriteLine(str);
+                            SW.WriteLine(D.ToString());
                             SW.Flush();
                             SW.Close();
                         }

@@ -41,9 +41,8 @@ namespace BusAlarm
             GeoCoordinate MyCoord = Watcher.Position.Location;
             if (!MyCoord.IsUnknown)
             {
-                Destination Dest = new Destination("current", MyCoord.Latitude.ToString(), 
+                return new Destination("current", MyCoord.Latitude.ToString(), 
                     MyCoord.Longitude.ToString(), MyCoord.Altitude.ToString());
-                return Dest;
             }
             
             return null;
@@ -54,9 +53,8 @@ namespace BusAlarm
             double Lat = Double.Parse(D.Lat);
             double Long = Double.Parse(D.Long);
             double Alt = Double.Parse(D.Alt);
-            GeoCoordinate DestCoord = new GeoCoordinate(Lat, Long, Alt);
 
-            return DestCoord;
+            return new GeoCoordinate(Lat, Long, Alt);
         }
 
         public bool AreValidCoordinates(Destination D)

@@ -100,9 +100,8 @@ namespace BusAlarm
 
         private void button_Done_Click(object sender, EventArgs e)
         {
-            string ValidationResult = null;
+            string ValidationResult = ValidateInputs(textBox_Name.Text, textBox_Lat.Text, textBox_Long.Text, textBox_Alt.Text);
             Destination Dest = null;
-            ValidationResult = ValidateInputs(textBox_Name.Text, textBox_Lat.Text, textBox_Long.Text, textBox_Alt.Text);
             if (ValidationResult == null)
             {
                 Dest = new Destination(textBox_Name.Text, textBox_Lat.Text, textBox_Long.Text, textBox_Alt.Text);
